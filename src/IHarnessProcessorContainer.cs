@@ -1,0 +1,9 @@
+using System;
+
+namespace QuadaTor
+{
+    public interface IHarnessProcessorContainer
+    {
+        HarnessProcessor HarnessProcessor { get; }
+    }
+}
