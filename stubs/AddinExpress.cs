@@ -76,7 +76,6 @@ namespace AddinExpress.OL
 {
     public class ADXOlForm : Form
     {
-        private bool hidden;
         public delegate void BeforeFormShow_EventHandler();
         public event BeforeFormShow_EventHandler ADXBeforeFormShow;
 
@@ -88,16 +87,9 @@ namespace AddinExpress.OL
         {
             InspectorObj = inspector;
             AddinModule = module;
+            Show();
             if (ADXBeforeFormShow != null)
                 ADXBeforeFormShow();
-            if (!hidden)
-                Show();
-        }
-
-        protected override void SetVisibleCore(bool value)
-        {
-            hidden = !value;
-            base.SetVisibleCore(value);
         }
     }
 }
