@@ -24,7 +24,7 @@ namespace QuadaTor
 
         public void ProcessItemSend(object item)
         {
-            foreach (IEmailFormArea area in areas.ToArray())
+            foreach (IEmailFormArea area in areas)
             {
                 object current = ((Outlook.Inspector)area.InspectorObj).CurrentItem;
                 bool same = IsSameComObject(current, item);
