@@ -215,7 +215,9 @@ namespace QuadaTor
         public void ProhibitRtfAndWinmailDat()
         {
             MAPIWrapper mapi = new MAPIWrapper();
-            mapi.SetMessageNotUsingRtf(currentItem.MAPIOBJECT);
+            object message = currentItem.MAPIOBJECT;
+            using (new CollectRecipients.ComObjectReleaser(message))
+                mapi.SetMessageNotUsingRtf(message);
         }
         
         public bool DoProcess

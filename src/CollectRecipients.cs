@@ -184,22 +184,25 @@ namespace QuadaTor
                                     // The first value with an "SMTP:" prefix, in any case, wins,
                                     // trimmed of the prefix and spaces.
                                     object entry = ae.MAPIOBJECT;
-                                    string[] addrs = MAPI.GetMAPIProperties(entry, 0x800F101Eu);
-                                    if (addrs != null)
+                                    using (new ComObjectReleaser(entry))
                                     {
-                                        foreach (string s in addrs)
+                                        string[] addrs = MAPI.GetMAPIProperties(entry, 0x800F101Eu);
+                                        if (addrs != null)
                                         {
-                                            if (s.StartsWith("SMTP:", StringComparison.InvariantCultureIgnoreCase))
+                                            foreach (string s in addrs)
                                             {
-                                                addr = s.Substring(5).Trim();
-                                                break;
+                                                if (s.StartsWith("SMTP:", StringComparison.InvariantCultureIgnoreCase))
+                                                {
+                                                    addr = s.Substring(5).Trim();
+                                                    break;
+                                                }
                                             }
                                         }
+                                        // Used when the multi-valued property is absent or holds no
+                                        // SMTP entry.
+                                        if (addr == null)
+                                            addr = MAPI.GetMAPIPropertyString(entry, 0x39FE001Eu);
                                     }
-                                    // Used when the multi-valued property is absent or holds no
-                                    // SMTP entry.
-                                    if (addr == null)
-                                        addr = MAPI.GetMAPIPropertyString(entry, 0x39FE001Eu);
                                 }
                                 else
                                     addr = ae.Address;

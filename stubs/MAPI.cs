@@ -1,6 +1,7 @@
 // Stand-in for the Extended MAPI helpers (OSM_MAPI and MAPI) that run inside Outlook; Extended MAPI
 // can't be had here. They read and write the stand-in Outlook's MAPIOBJECT property bags.
 using System;
+using System.Runtime.InteropServices;
 using Microsoft.Office.Interop.Outlook;
 
 public static class MAPI
@@ -19,8 +20,22 @@ public static class MAPI
     private static object Get(object mapiObject, uint tag)
     {
         object value;
-        ((PropertyBag)mapiObject).TryGetValue(tag, out value);
+        Bag(mapiObject).TryGetValue(tag, out value);
         return value;
+    }
+
+    /// <summary>The property bag behind a MAPIOBJECT, which reaches the add-in as a COM object.</summary>
+    internal static PropertyBag Bag(object mapiObject)
+    {
+        IntPtr unknown = Marshal.GetIUnknownForObject(mapiObject);
+        try
+        {
+            return (PropertyBag)Marshal.GetObjectForIUnknown(unknown);
+        }
+        finally
+        {
+            Marshal.Release(unknown);
+        }
     }
 }
 
@@ -32,7 +47,7 @@ namespace OSM_MAPI
 
         public void SetMessageNotUsingRtf(object message)
         {
-            ((PropertyBag)message)[PR_SEND_RICH_INFO] = false;
+            MAPI.Bag(message)[PR_SEND_RICH_INFO] = false;
         }
     }
 

@@ -79,7 +79,7 @@ namespace Microsoft.Office.Interop.Outlook
 
     /// <summary>
     /// Hands objects over as COM objects: each one gets a new RCW over its COM wrapper, cast once to every
-    /// imported interface it has (without that, Mono crashes on a later call); property bags pass as themselves.
+    /// imported interface it has (without that, Mono crashes on a later call).
     /// </summary>
     public class ComMarshaler : ICustomMarshaler
     {
@@ -93,7 +93,7 @@ namespace Microsoft.Office.Interop.Outlook
 
         public static object Wrap(object value)
         {
-            if (value == null || value is PropertyBag)
+            if (value == null)
                 return value;
             IntPtr unknown = Marshal.GetIUnknownForObject(value);
             try
