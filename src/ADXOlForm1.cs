@@ -19,7 +19,7 @@ namespace QuadaTor
         private System.ComponentModel.IContainer components;
         private Outlook.MailItem currentItem;
         private Outlook.UserProperties   currentItemProps;
-        private System.Nullable<bool> chkSendByUser;
+        private bool? chkSendByUser;
         private bool chkSendIsBeingSet;
         #endregion
 
@@ -75,8 +75,7 @@ namespace QuadaTor
         {
             Outlook.Inspector ins = (Outlook.Inspector)this.InspectorObj; 
             this.currentItem = (Outlook.MailItem)ins.CurrentItem;
-            bool _sent = currentItem.Sent;
-            if (_sent)
+            if (currentItem.Sent)
             {
                 this.Visible = false;
                 return;
@@ -190,10 +189,9 @@ namespace QuadaTor
         {
             
             CollectRecipients col = new CollectRecipients(this.currentItem);
-            bool bChanged = false;
             try
             {
-                if (col.RebuildAddresses(true) | bChanged)
+                if (col.RebuildAddresses(true))
                 {
                     currentItem.Save();
                         ProhibitRtfAndWinmailDat();
