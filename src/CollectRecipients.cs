@@ -168,7 +168,7 @@ namespace QuadaTor
                                     {
                                         RecipientInfo ri = new RecipientInfo();
                                         ri.Address = smtpAddress;
-                                        ri.Name = (addresses[j]);
+                                        ri.Name = addresses[j];
                                         // Every list member takes the list's own recipient type.
                                         ri.Type = r.Type;
                                         recInfo.Add(ri);
@@ -210,7 +210,7 @@ namespace QuadaTor
                             if (!string.IsNullOrEmpty(addr))
                             {
                                 RecipientInfo ri = new RecipientInfo();
-                                ri.Name = (r.Name);
+                                ri.Name = r.Name;
                                 // Taken before the suffix is removed, so a name that was its
                                 // address becomes the stripped address.
                                 bool bUseName = ri.Name.Equals(addr);
